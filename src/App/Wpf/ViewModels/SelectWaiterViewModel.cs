@@ -33,6 +33,26 @@ namespace Plugin.App.Wpf.ViewModels
         private IOrder _order;
         private IOrderRootItem _item;
 
+        /// <summary>
+        /// order, item and operationService come from ViewService as named parameters; the rest from
+        /// the container.
+        /// </summary>
+        public SelectWaiterViewModel(IOrder order, IOrderRootItem item, IOperationService operationService,
+            IUserService userService, ICredentials credentials, Serilog.ILogger logger)
+        {
+            _order = order;
+            _item = item;
+            _operationService = operationService;
+            _userService = userService;
+            _credentials = credentials;
+            _logger = logger;
+            _disposable = new CompositeDisposable();
+
+            // Load runs here, so the users and the commands exist when the view binds.
+            _loadCommand = ReactiveCommand.CreateFromObservable(Load).DisposeWith(_disposable);
+            _disposable.Add(_loadCommand.ThrownExceptions.Subscribe(ExceptionLogging));
+            Observable.Return(Unit.Default).InvokeCommand(_loadCommand).DisposeWith(_disposable);
+        }
 
         [Reactive]
         public ObservableCollection<IUser> Users { get; set; }
@@ -119,6 +139,15 @@ namespace Plugin.App.Wpf.ViewModels
             }, RxApp.MainThreadScheduler);
         }
         
+        /// <summary>
+        /// Assigns the selected waiter to the item and closes the dialog.
+        /// </summary>
+        private void ApplyWaiter()
+        {
+            _operationService.ChangeOrderItemWaiter(_order, _item, SelectUser, _credentials);
+            (HostScreen as AppRouterScreen)?.View?.Close();
+        }
+
         private IObservable<Unit> SelectCurrentWaiter()
         {
             return Observable.StartAsync(async () =>
