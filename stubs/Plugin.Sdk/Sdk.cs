@@ -111,7 +111,6 @@ namespace Plugin.Sdk.Extensions.Builder
             builder.RegisterTypes(assembly.LoadableTypes())
                 .AssignableTo<IEventsHandler>()
                 .AsSelf()
-                .AsImplementedInterfaces()
                 .SingleInstance()
                 .OnActivated(e =>
                 {
