@@ -91,8 +91,28 @@ namespace Plugin.Tests
                 Assert.Equal(new[] { steak, juice }, prompts.Items);
                 Assert.All(prompts.Orders, order => Assert.Same(_order, order));
 
+                // Switching straight to another order's screen leaves one order subscription.
+                _front.OpenEditScreen(other);
                 _front.LeaveScreen();
                 Assert.Equal(1, _front.OrderListeners);
+            }
+        }
+
+        [Fact]
+        public void AFailedPromptDoesNotStopLaterPrompts()
+        {
+            var prompts = new PromptRecorder { Fail = true };
+            using (new OrderHandler(Logger.None, _front, _front, prompts, null))
+            {
+                _front.OpenEditScreen(_order);
+                var steak = _front.AddItem(_order, "Steak");
+                WaitFor(() => prompts.Items.Count == 1);
+
+                // Steak was not handled, so the next change asks for it again.
+                prompts.Fail = false;
+                var juice = _front.AddItem(_order, "Juice");
+                WaitFor(() => prompts.Items.Count == 3);
+                Assert.Equal(new[] { steak, steak, juice }, prompts.Items);
             }
         }
 
@@ -148,16 +168,19 @@ namespace Plugin.Tests
             Thread.Sleep(300);
         }
 
-        /// <summary>Stands in for the WPF dialog: records what it is asked.</summary>
+        /// <summary>Stands in for the WPF dialog: records what it is asked, and fails when told to.</summary>
         private sealed class PromptRecorder : IViewService
         {
             public List<IOrderRootItem> Items { get; } = new List<IOrderRootItem>();
             public List<IOrder> Orders { get; } = new List<IOrder>();
+            public bool Fail { get; set; }
 
             public void ShowSelectWaiter(IOrder order, IOrderRootItem item, IOperationService operationService)
             {
                 Orders.Add(order);
                 Items.Add(item);
+                if (Fail)
+                    throw new InvalidOperationException("The dialog failed.");
             }
         }
     }

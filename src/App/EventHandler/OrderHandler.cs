@@ -67,20 +67,24 @@ namespace Plugin.App.EventHandler
             {
                 if (screen is IOrderEditScreen orderScreen)
                 {
-                    // Only updates to the order shown on this edit screen reach
-                    // OrderChangedHandler.
-                    _orderChangeSubscribe = _notificationService.OrderChanged
-                        .Where(q => q.EventType == EntityEventType.Updated && q.Entity.Id == orderScreen.Order.Id)
-                        .Subscribe(OrderChangedHandler);
+                    // Switching straight from another edit screen drops that screen's subscription.
+                    _orderChangeSubscribe?.Dispose();
 
                     // Items already on the order when the screen opens are recorded as handled, so
-                    // they never prompt for a waiter.
+                    // they never prompt for a waiter. The snapshot is built before subscribing, so
+                    // no change event reads the previous one.
                     _order = new OrderDto
                     {
                         Id = orderScreen.Order.Id,
                         Number = orderScreen.Order.Number,
                         Products = orderScreen.Order.Items.Where(q => !q.Deleted).Select(s => s.Id).ToList()
                     };
+
+                    // Only updates to the order shown on this edit screen reach
+                    // OrderChangedHandler.
+                    _orderChangeSubscribe = _notificationService.OrderChanged
+                        .Where(q => q.EventType == EntityEventType.Updated && q.Entity.Id == orderScreen.Order.Id)
+                        .Subscribe(OrderChangedHandler);
 
                     _logger.Information("Subscribe changed order [{0}:{1}]", orderScreen.Order.Number, orderScreen.Order.Id);
                 }
@@ -110,21 +114,31 @@ namespace Plugin.App.EventHandler
                 isRun = true;
                 Task.Run(() =>
                 {
-                    Thread.Sleep(TimeSpan.FromSeconds(1));
-                    _operationService.TryEditCurrentOrder(d =>
+                    try
                     {
-                        foreach (var s in items)
+                        Thread.Sleep(TimeSpan.FromSeconds(1));
+                        _operationService.TryEditCurrentOrder(d =>
                         {
-                            // Item1 is passed as the order and Item2 as the operation service.
-                            _viewService.ShowSelectWaiter(d.Item1, s, d.Item2);
-                            // Recording the id keeps later change events from prompting for this
-                            // item again.
-                            _order.Products.Add(s.Id);
-                        }
-                    });
-
-                    // Clearing the flag lets the next change event start a new batch.
-                    isRun = false;
+                            foreach (var s in items)
+                            {
+                                // Item1 is passed as the order and Item2 as the operation service.
+                                _viewService.ShowSelectWaiter(d.Item1, s, d.Item2);
+                                // Recording the id keeps later change events from prompting for this
+                                // item again.
+                                _order.Products.Add(s.Id);
+                            }
+                        });
+                    }
+                    catch (Exception e)
+                    {
+                        _logger.Warning(e, "Select waiter is fail: {0}", e.Message);
+                    }
+                    finally
+                    {
+                        // Clearing the flag lets the next change event start a new batch, also
+                        // after a failed one.
+                        isRun = false;
+                    }
                 });
             }
         }

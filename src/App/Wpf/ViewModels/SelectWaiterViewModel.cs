@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -89,9 +90,9 @@ namespace Plugin.App.Wpf.ViewModels
                 Users =
                     new ObservableCollection<IUser>(_userService.GetAllUsers(true));
                 SelectUser = _userService.GetCurrentUser();
-                // The logged-in employee is moved to the top when present; if they have no open
-                // session IndexOf returns -1 and the order is kept.
-                var currentIndex = Users.IndexOf(SelectUser);
+                // The logged-in employee, found by Id, is moved to the top when present; if they
+                // have no open session IndexOf returns -1 and the order is kept.
+                var currentIndex = Users.IndexOf(Users.FirstOrDefault(q => q.Id == SelectUser?.Id));
                 if (currentIndex >= 0)
                     Users.Move(currentIndex, 0);
          
